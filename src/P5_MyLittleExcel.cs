@@ -232,7 +232,7 @@ namespace AutoEthernetAnalyser
             for (int i = 0; i < packetsCount; i++)
             {
                 // Each value gets a tag made from tagName and its position, e.g. COLUMN0, COLUMN1.
-                packets += EncapsulateData(tagName + i, valOfTag:outputList[i]);
+                packets += EncapsulateDataNoParams(tagName + i, outputList[i]);
             }
         }
         /// <summary>
@@ -263,7 +263,7 @@ namespace AutoEthernetAnalyser
             packetsCount = outputPackets.Count;
             for (int i = 0; i < packetsCount; i++)
             {
-                packets += EncapsulateData(tagName + i, valOfTag: outputPackets[i]);
+                packets += EncapsulateDataNoParams(tagName + i, outputPackets[i]);
             }
 
         }

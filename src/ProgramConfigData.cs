@@ -35,6 +35,11 @@ namespace AutoEthernetAnalyser
         /// </summary>
         public static ushort newWindowType = (ushort)WINDOWS.MAIN_WINDOW;
         public static ushort oldWindowType = (ushort)WINDOWS.MAIN_WINDOW;
+        public const ushort notParseId = (ushort)WINDOWS.NO_FILT_WINDOW;
+        public const ushort snifferFilteringId = (ushort)WINDOWS.ID_FILT_WINDOW;
+        public const ushort destFilteringId = (ushort)WINDOWS.IPV6_FILT_WINDOW;
+        public const ushort multiplexerId = (ushort)WINDOWS.SIG_FILT_WINDOW;
+        public const ushort signalViewerId = (ushort)WINDOWS.SIG_VIEW_WINDOW;
 
         public static List<string> actualConnection = new List<string>();
         public static string xmlPath = "ARXML/default.arxml";
