@@ -180,7 +180,7 @@ namespace AutoEthernetAnalyser
             this.toolBar.Height = 34;
             this.toolBar.Controls.AddRange(new Control[] { this.label1, this.textBox1, this.button1, this.saveButton });
 
-            this.ClientSize = new System.Drawing.Size(1200, 600);
+            this.ClientSize = new System.Drawing.Size(1100, 600);
             this.Controls.Add(this.dataGridView1);
             this.Controls.Add(this.toolBar);
         }
