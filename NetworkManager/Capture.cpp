@@ -75,7 +75,8 @@ EXPORT int openPcapDevice(const char16_t* devName)
     pcap_set_promisc(opened, 1);
     pcap_set_timeout(opened, 100);
     pcap_set_immediate_mode(opened, 1);
-    if (pcap_activate(opened) < 0)
+    // Non-blocking, so that packetCapture sees the flag even when no packet comes.
+    if (pcap_activate(opened) < 0 || pcap_setnonblock(opened, 1, error) != 0)
     {
         pcap_close(opened);
         return 1;
@@ -107,7 +108,11 @@ EXPORT void packetCapture()
         {
             break;
         }
-        if (result == 1)
+        if (result == 0)
+        {
+            usleep(1000);
+        }
+        else
         {
             std::string text = packetText(header->ts.tv_sec, header->ts.tv_usec, frame, header->caplen);
             std::lock_guard<std::mutex> queueLock(queueMutex);

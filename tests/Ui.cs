@@ -62,12 +62,18 @@ namespace AutoEthernetAnalyser.Tests
                 }
                 finally
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    try
                     {
-                        form.Close();
+                        foreach (Form form in Application.OpenForms.Cast<Form>().OrderBy(f => f is _1_MainWindow).ToList())
+                        {
+                            form.Close();
+                        }
                     }
-                    closer.Dispose();
-                    done.Set();
+                    finally
+                    {
+                        closer.Dispose();
+                        done.Set();
+                    }
                 }
             });
             if (!done.Wait(TimeSpan.FromMinutes(2)))
@@ -119,7 +125,7 @@ namespace AutoEthernetAnalyser.Tests
             main.param0Box.Text = parameter0;
             main.param1Box.Text = parameter1;
             main.openButton.PerformClick();
-            Application.DoEvents();
+            Wait(500); // capture opens its device in the background
             return Application.OpenForms.Cast<Form>().Last(f => f.Visible && f != main && f.GetType().Name != "MessageBoxForm");
         }
 
