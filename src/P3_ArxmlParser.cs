@@ -385,10 +385,10 @@ namespace AutoEthernetAnalyser
                                 {
                                     data2 = new List<object>();
                                     Signal signal = pdu.signals.ElementAt(b);
-                                    // This row has 13 columns and no start position. Its column
-                                    // order therefore differs from the 15-column rows built when a
-                                    // packet is first appended.
-                                    data2.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID, pdu.LENGTH, signal.SIGNAL_NAME, signal.LENGTH, signal.DISPLAY_NAME, signal.DATA });
+                                    // This row has 14 columns, in the order of the 15-column rows
+                                    // built when a packet is first appended, without the raw
+                                    // packet.
+                                    data2.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID, pdu.LENGTH, signal.SIGNAL_NAME, signal.START_POSITION, signal.LENGTH, signal.DISPLAY_NAME, signal.DATA });
                                     rowData.Add(data2);
                                 }
                             }
