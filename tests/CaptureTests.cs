@@ -32,6 +32,13 @@ namespace AutoEthernetAnalyser.Tests
                 Assert.Matches(@"^\d+\.\d{6}$", rows[0][1]);
                 Assert.Equal(new[] { Loopback, Loopback, "50000", "30490", "EngineData", "256", "4", "EngineSpeed", "0", "16", "rpm", "0BB8" }, rows[0].Skip(2).Take(12));
                 Assert.StartsWith("00000000000000000000000086DD", rows[0][14]);
+
+                // An IPv4 datagram puts its dotted addresses in the same columns.
+                using (var client = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 50000)))
+                {
+                    client.Send(Engine, Engine.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 30490));
+                }
+                Assert.Equal(new[] { "127.0.0.1", "127.0.0.1", "50000", "30490", "EngineData" }, Decoded(window, 8).Last().Skip(2).Take(5));
             });
         }
 

@@ -79,6 +79,15 @@ namespace AutoEthernetAnalyser.Tests
         }
 
         [Fact]
+        public void Ipv6FilterTakesOnlyTheFullEightGroupForm()
+        {
+            Assert.True(P4_NetworkSniffer.Ipv6Check("FE80:0000:0000:0000:0000:0000:0000:0001"));
+            Assert.False(P4_NetworkSniffer.Ipv6Check("fe80::1"));
+            Assert.False(P4_NetworkSniffer.Ipv6Check("fe80:0000:0000:0000:0000:0000:00001:001"));
+            Assert.False(P4_NetworkSniffer.Ipv6Check("fe80:0000:0000:0000:0000:0000:0000:zzzz"));
+        }
+
+        [Fact]
         public void PayloadSplitsIntoPdusUntilTheRestIsTooShort()
         {
             Assert.Equal(0, P3_ArxmlParser.loadArxml(Ui.Arxml));

@@ -19,7 +19,7 @@ namespace AutoEthernetAnalyser.Tests
     /// </summary>
     public static class Ui
     {
-        public static readonly string Arxml = System.IO.Path.GetFullPath("ARXML/default.arxml");
+        public static readonly string Arxml;
         public static readonly List<string> Boxes = new List<string>();
         private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
 

@@ -7,6 +7,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("AutoEthernetAnalyser.Tests")]
 
 namespace System.Windows.Forms.DataVisualization.Charting
 {
