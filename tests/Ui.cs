@@ -125,7 +125,7 @@ namespace AutoEthernetAnalyser.Tests
             main.param0Box.Text = parameter0;
             main.param1Box.Text = parameter1;
             main.openButton.PerformClick();
-            Wait(500); // capture opens its device in the background
+            Wait(1000); // capture opens its device in the background
             return Application.OpenForms.Cast<Form>().Last(f => f.Visible && f != main && f.GetType().Name != "MessageBoxForm");
         }
 
