@@ -27,6 +27,18 @@ static std::mutex queueMutex;
 static std::deque<std::string> packetQueue;
 static std::atomic<int> sniffIsOk{0};
 
+// Closes the open device, if any, and drops its queued packets; captureMutex is held.
+static void replaceDevice(pcap_t* opened)
+{
+    if (device != nullptr)
+    {
+        pcap_close(device);
+    }
+    device = opened;
+    std::lock_guard<std::mutex> queueLock(queueMutex);
+    packetQueue.clear();
+}
+
 EXPORT CONNECTIONS* getAllDevices()
 {
     static CONNECTIONS table = {0, nullptr};
@@ -81,13 +93,7 @@ EXPORT int openPcapDevice(const char16_t* devName)
         pcap_close(opened);
         return 1;
     }
-    if (device != nullptr)
-    {
-        pcap_close(device);
-    }
-    device = opened;
-    std::lock_guard<std::mutex> queueLock(queueMutex);
-    packetQueue.clear();
+    replaceDevice(opened);
     return 0;
 }
 
@@ -136,13 +142,7 @@ EXPORT BSTR getOnePacketQueue()
 EXPORT int closePcapDevice()
 {
     std::lock_guard<std::mutex> lock(captureMutex);
-    if (device != nullptr)
-    {
-        pcap_close(device);
-        device = nullptr;
-    }
-    std::lock_guard<std::mutex> queueLock(queueMutex);
-    packetQueue.clear();
+    replaceDevice(nullptr);
     return 0;
 }
 
