@@ -15,7 +15,7 @@ namespace AutoEthernetAnalyser
         protected internal TextBox textBox1;
         protected internal Label label1;
         protected internal Button button1;
-        protected internal Button saveButton;
+        private Button saveButton;
         protected internal FlowLayoutPanel toolBar;
 
         private readonly P4_NetworkSniffer sniffer = new P4_NetworkSniffer();
