@@ -241,10 +241,18 @@ namespace AutoEthernetAnalyser
         /// </summary>
         public static void GetRoughPackets(DataGridView table, out int packetsCount, out string packets, string tagName = "COLUMN")
         {
-            GetColumn(table, 0, out List<string> outputTime);
-            // GetColumn skips empty cells in each column on its own, so the two lists stay aligned
-            // only while both columns are filled on the same rows.
-            GetColumn(table, 14, out List<string> outputPackets);
+            // The number and the raw packet are read from the same row, so a row without a raw
+            // packet adds to neither list and the two lists stay aligned.
+            List<string> outputTime = new List<string>();
+            List<string> outputPackets = new List<string>();
+            foreach (DataGridViewRow row in table.Rows)
+            {
+                if (row.Cells[14].Value != null)
+                {
+                    outputTime.Add(Convert.ToString(row.Cells[0].Value));
+                    outputPackets.Add(row.Cells[14].Value.ToString());
+                }
+            }
             string tempTime = "N/A";
             for (int i = 0; i < outputTime.Count; i++)
             {

@@ -21,7 +21,7 @@ namespace AutoEthernetAnalyser.Tests
         }
 
         [Fact]
-        public void InterpretsALoadedPcapAgainstTheDescription()
+        public void InterpretsALoadedPcapAndSavesTheDecodedRows()
         {
             Ui.Run(() =>
             {
@@ -35,6 +35,18 @@ namespace AutoEthernetAnalyser.Tests
                 Assert.Equal(new[] { "0", "16", "24", "0", "16" }, rows.Select(r => r[10]));
                 Assert.Equal(new[] { "0BB8", "5A", "32", "0050", "03" }, rows.Select(r => r[13]));
                 Assert.All(rows, r => Assert.Equal(new[] { Loopback, Loopback, "50000", "30490" }, r.Skip(2).Take(4)));
+
+                // The decoded rows share packet numbers and carry no raw packet, so they add no frame.
+                foreach (string extension in new[] { "pcap", "blf" })
+                {
+                    window.SaveTable(Path.GetFullPath("decoded." + extension));
+                }
+                foreach (string extension in new[] { "pcap", "blf" })
+                {
+                    window.LoadLog("decoded." + extension);
+                    Assert.Empty(Ui.Rows(window.dataGridView1));
+                }
+                Assert.Empty(Ui.Boxes);
             });
         }
 
