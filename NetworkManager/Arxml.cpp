@@ -246,6 +246,12 @@ static std::string parsedDataText(const std::vector<PayloadPdu>& pdus)
     return tagged("PARSED_DATA", "SZ=" + std::to_string(pdus.size()), content);
 }
 
+static std::string messageText(int index, const SocketConnection& c, int pduCount, const std::string& pdus)
+{
+    return tagged("MSG" + std::to_string(index), "S_P=" + value(c.sourcePort) + " D_P=" + value(c.destinationPort) + " S_IP=" + value(c.sourceIp)
+        + " D_IP=" + value(c.destinationIp) + " SZ=" + std::to_string(pduCount), pdus);
+}
+
 // PARSED_DATA and MSGS of a payload, against the connections that the filter accepts.
 template <typename Filter>
 static BSTR query(const std::string& hex, Filter accepts)
@@ -275,8 +281,7 @@ static BSTR query(const std::string& hex, Filter accepts)
         }
         if (found > 0)
         {
-            messages += tagged("MSG" + std::to_string(count++), "S_P=" + value(connection.sourcePort) + " D_P=" + value(connection.destinationPort)
-                + " S_IP=" + value(connection.sourceIp) + " D_IP=" + value(connection.destinationIp) + " SZ=" + std::to_string(found), content);
+            messages += messageText(count++, connection, found, content);
         }
     }
     return makeBstr(parsedDataText(pdus) + tagged("MSGS", "SZ=" + std::to_string(count), messages));
@@ -315,8 +320,7 @@ EXPORT BSTR getEthernetInfo(int ID)
         {
             if (known.first == static_cast<uint32_t>(ID))
             {
-                return makeBstr(tagged("PARSED_DATA", "SZ=0", "") + tagged("MSGS", "SZ=1", tagged("MSG0", "S_P=" + value(c.sourcePort) + " D_P=" + value(c.destinationPort)
-                    + " S_IP=" + value(c.sourceIp) + " D_IP=" + value(c.destinationIp) + " SZ=1", pduText(0, *known.second, known.first, nullptr))));
+                return makeBstr(tagged("PARSED_DATA", "SZ=0", "") + tagged("MSGS", "SZ=1", messageText(0, c, 1, pduText(0, *known.second, known.first, nullptr))));
             }
         }
     }
