@@ -173,7 +173,7 @@ namespace AutoEthernetAnalyser
 
                 queueMutex.ReleaseMutex();
                 // Returning here leaves this thread's id in pIdFIFO. That only happens during
-                // shutdown, when no parser waits on that order any more.
+                // shutdown, when waiting parsers stop too and KillSniffer clears pIdFIFO.
                 if (IsOk == false)
                 {
                     return;
@@ -357,10 +357,15 @@ namespace AutoEthernetAnalyser
                     mPid.WaitOne();
                     // Waits until this thread's id is at the head of pIdFIFO, so rows are appended
                     // in the order packets were dequeued and not in the order parsing finished.
+                    // A stop ends the wait, as the id ahead may belong to a parser that returned.
                     int firstPack = pIdFIFO[0];
                     mPid.ReleaseMutex();
                     while (my_id != firstPack)
                     {
+                        if (IsOk == false)
+                        {
+                            return;
+                        }
                         P4_NetworkManager.sleepMicroseconds(1); // Wait for my process runs
                         mPid.WaitOne();
                         firstPack = pIdFIFO[0];
@@ -569,7 +574,7 @@ namespace AutoEthernetAnalyser
                         {
                             P3_ArxmlParser.GetParamValue("DATA", hex_packet, out hex_data, index);
 
-                            if (!string.IsNullOrEmpty(hex_data))
+                            if (!string.IsNullOrEmpty(hex_data) && String.Compare(hex_data, "N/A") != 0)
                             {
                                 string st_pos; // INT as string
                                 P3_ArxmlParser.GetParamValue("ST_POS", hex_packet, out st_pos, index);
@@ -590,10 +595,9 @@ namespace AutoEthernetAnalyser
                                     graphData[tempIndex].Add(st_pos_value);
                                     graphData[tempIndex].Add(lenght_value);
                                 }
+                                filterFound = true;
                             }
-                            // If hex_data is empty, filterFound is still set, and the value drawn
-                            // below is converted from that empty string.
-                            filterFound = true;
+                            // A signal without data ("N/A" when its PDU has none) draws no point.
                         }
                     }
                     // VAR DATA
@@ -616,7 +620,8 @@ namespace AutoEthernetAnalyser
                             }
                         }
 
-                        filterFound = true;
+                        // A sub-packet without data gives an empty value, which draws no point.
+                        filterFound = !string.IsNullOrEmpty(hex_data);
                     }
 
                     //FIFO order and chart update
@@ -636,6 +641,10 @@ namespace AutoEthernetAnalyser
                         mPid.ReleaseMutex();
                         while (my_id != firstPack)
                         {
+                            if (IsOk == false)
+                            {
+                                return;
+                            }
                             P4_NetworkManager.sleepMicroseconds(100); // Wait for my process runs
                             mPid.WaitOne();
                             firstPack = pIdFIFO[0];
@@ -795,9 +804,12 @@ namespace AutoEthernetAnalyser
                 MessageBox.Show("ERROR! Problem while closing device, please restart aplication.", "Cannot close sniffing device",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            // The packet number restarts at 1 for the next session. pIdFIFO is not cleared here,
-            // so ids left by threads that stopped mid-work stay in it.
+            // The packet number restarts at 1 for the next session, and pIdFIFO is cleared of the
+            // ids left by threads that stopped mid-work.
             PacketCounter = 1;
+            mPid.WaitOne();
+            pIdFIFO.Clear();
+            mPid.ReleaseMutex();
 
             queueMutex.WaitOne();
             packetFIFO.Clear();

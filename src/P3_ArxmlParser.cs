@@ -254,7 +254,9 @@ namespace AutoEthernetAnalyser
                         }
 
                     }
-                    else if ((String.Compare(data[0][13], "N/A") != 0) && (!string.IsNullOrEmpty(data[0][13])) && data.Count == 0)
+                    // A group with data but without its addresses and ports is decoded from the
+                    // data alone, against every connection.
+                    else if ((String.Compare(data[0][13], "N/A") != 0) && (!string.IsNullOrEmpty(data[0][13])) && data[0].Skip(2).Take(4).Any(a => String.Compare(a, "N/A") == 0 || string.IsNullOrEmpty(a)))
                     {
                         string roughPacket = data[0][13];
                         string InterpretedMessage = P3_ArxmlParser.arxmlQuerry(roughPacket);
@@ -263,7 +265,8 @@ namespace AutoEthernetAnalyser
                     else
                     {
                         // The address and port query needs columns 2 to 5 to be real values. A
-                        // group that fails this check is dropped from the rebuilt table.
+                        // group that fails this check has no data and is dropped from the rebuilt
+                        // table.
                         if ((String.Compare(data[0][2], "N/A") != 0) && (String.Compare(data[0][3], "N/A") != 0) && (String.Compare(data[0][4], "N/A") != 0) && (String.Compare(data[0][5], "N/A") != 0) && (!string.IsNullOrEmpty(data[0][2])) && (!string.IsNullOrEmpty(data[0][3])) && (!string.IsNullOrEmpty(data[0][4])) && (!string.IsNullOrEmpty(data[0][5])))
                         {
                             string Querry_Tx = "Tx_" + data[0][2].Replace(":", "_");
@@ -632,12 +635,11 @@ namespace AutoEthernetAnalyser
                             data2 = new List<object>();
                             if (pdu.signals.Count == 0)
                             {
-                                // In signal-name mode, a PDU without signals ends the whole
-                                // packet. Rows already appended for earlier PDUs stay in the grid,
-                                // but they are left out of the returned list.
+                                // In signal-name mode, a PDU without signals adds no row, and
+                                // the packet's other PDUs are still read.
                                 if (ProgramConfigData.newWindowType == 5)
                                 {
-                                    return new List<List<object>>();
+                                    continue;
                                 }
                                 data2.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID });
                                 if (parsedData.PARSED_DATA.Count > 0)

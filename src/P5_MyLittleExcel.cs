@@ -362,7 +362,7 @@ namespace AutoEthernetAnalyser
             GetAllTableData(table, out List<List<string>> allData);
             for (int j = 0; j < table.ColumnCount; j++)
             {
-                row += string.Format($"{table.Columns[j].HeaderText}");
+                row += table.Columns[j].HeaderText;
                 if (j < table.ColumnCount - 1)
                 {
                     row += string.Format($";");
@@ -375,7 +375,7 @@ namespace AutoEthernetAnalyser
                 row = "";
                 for (int j = 0; j < allData[i].Count; j++)
                 {
-                    row += string.Format($"{allData[i][j]}");
+                    row += allData[i][j];
                     if (j < allData[i].Count - 1)
                     {
                         row += string.Format($";");

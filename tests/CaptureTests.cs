@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Xunit;
 
 namespace AutoEthernetAnalyser.Tests
@@ -58,6 +61,34 @@ namespace AutoEthernetAnalyser.Tests
         }
 
         [Fact]
+        public void CaptureStoppedWhileParsersHoldDatagramsStartsAgain()
+        {
+            Ui.Run(() =>
+            {
+                // Three parsers, as on a machine with seven cores: closing stops two of them while
+                // they wait their turn, and the next capture must not wait on them.
+                int parsers = Ui.Parsers(3);
+                try
+                {
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Form busy = Ui.Open(ProgramConfigData.WINDOWS.ID_FILT_WINDOW, "256");
+                        Ui.Burst(Engine, 20);
+                        busy.Close();
+                        Assert.True(ProgramConfigData.mainWindow.Visible);
+                    }
+                    var window = (_0_MainWindowTemplate)Ui.Open(ProgramConfigData.WINDOWS.ID_FILT_WINDOW, "256");
+                    Ui.Send(Engine);
+                    Assert.Equal(new[] { "1", "1", "1" }, Decoded(window, 3).Select(r => r[0]));
+                }
+                finally
+                {
+                    Ui.Parsers(parsers);
+                }
+            });
+        }
+
+        [Fact]
         public void IdFilterWithoutANumberGivesAnErrorAndNoCapture()
         {
             Ui.Run(() =>
@@ -104,6 +135,14 @@ namespace AutoEthernetAnalyser.Tests
                 Assert.Equal(new[] { "EngineSpeed", "EngineSpeed" }, rows.Select(r => r[9]));
                 Assert.Equal(new[] { "0BB8", "0FA0" }, rows.Select(r => r[13]));
                 Assert.Equal(new[] { "1", "2" }, rows.Select(r => r[0]));
+                window.Close();
+
+                // A PDU without signals is passed over, and the named signal after it still shows.
+                File.WriteAllText("nosignals.arxml", new Regex("<I-SIGNAL-TO-PDU-MAPPINGS>.*?</I-SIGNAL-TO-PDU-MAPPINGS>", RegexOptions.Singleline).Replace(File.ReadAllText(Ui.Arxml), "", 1));
+                window = (_0_MainWindowTemplate)Ui.Open(ProgramConfigData.WINDOWS.SIG_FILT_WINDOW, "VehicleSpeed");
+                Assert.Equal(0, P3_ArxmlParser.loadArxml(Path.GetFullPath("nosignals.arxml")));
+                Ui.Send(Both);
+                Assert.Equal(new[] { "VehicleSpeed", "0050" }, Decoded(window, 1).Single().Where((c, i) => i == 9 || i == 13));
             });
         }
     }

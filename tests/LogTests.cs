@@ -47,6 +47,12 @@ namespace AutoEthernetAnalyser.Tests
                     Assert.Empty(Ui.Rows(window.dataGridView1));
                 }
                 Assert.Empty(Ui.Boxes);
+
+                // A row with a payload but no PDU id and no addresses is decoded from the payload.
+                File.WriteAllText("payload.txt", "[row=0]   7" + string.Concat(Enumerable.Repeat("   N/A", 12)) + "   00000100000000040BB85A32");
+                window.LoadLog("payload.txt");
+                Assert.True(P3_ArxmlParser.ReinterpretDataGridView(window.dataGridView1));
+                Assert.Equal(new[] { "7:EngineSpeed:0BB8", "7:EngineTemperature:5A", "7:ThrottlePosition:32" }, Ui.Rows(window.dataGridView1).Select(r => r[0] + ":" + r[9] + ":" + r[13]));
             });
         }
 
@@ -58,6 +64,7 @@ namespace AutoEthernetAnalyser.Tests
                 var capture = (_0_MainWindowTemplate)Ui.Open(ProgramConfigData.WINDOWS.IPV6_FILT_WINDOW, Loopback, Loopback);
                 Ui.Send(Ui.Payload((256, "0BB85A32")), Ui.Payload((256, "0FA05A33"), (512, "005030")));
                 Assert.True(Ui.Pump(() => Ui.Rows(capture.dataGridView1).Count == 8));
+                capture.dataGridView1.Rows[0].Cells[6].Value = "{EngineData}"; // as a user may type it
                 var captured = Ui.Rows(capture.dataGridView1);
                 foreach (string extension in new[] { "pcap", "blf", "txt", "csv" })
                 {

@@ -157,6 +157,30 @@ namespace AutoEthernetAnalyser.Tests
             }
         }
 
+        /// <summary>Sends the payload to [::1]:30490 count times at once, and lets the parsers take them
+        /// while this thread handles no rows.</summary>
+        public static void Burst(byte[] payload, int count)
+        {
+            using (UdpClient client = new UdpClient(AddressFamily.InterNetworkV6))
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    client.Send(payload, payload.Length, new IPEndPoint(IPAddress.IPv6Loopback, 30490));
+                }
+            }
+            Thread.Sleep(100);
+        }
+
+        /// <summary>Sets the number of parsing threads that the next capture starts, as on a machine
+        /// with more cores, and gives the former number.</summary>
+        public static int Parsers(int count)
+        {
+            var field = typeof(P4_NetworkSniffer).GetField("arxmlThreadsCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            int former = (int)field.GetValue(null);
+            field.SetValue(null, count);
+            return former;
+        }
+
         public static List<List<string>> Rows(DataGridView grid)
         {
             return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow && r.Cells[0].Value != null)
