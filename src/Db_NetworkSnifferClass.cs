@@ -116,6 +116,7 @@ namespace AutoEthernetAnalyser
             }
             else
             {
+                IsOk = false; // the parsers stop, and the sniffer can be started again
                 MessageBox.Show("ERROR! Problem while loading sniffing device. Please ensure, you choosed right device.", "Wrong sniffing device",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -859,9 +860,9 @@ namespace AutoEthernetAnalyser
                         j = ipv6.Length;
                     }
 
-                    // When the address starts with ':', the first IndexOf returns 0, so the empty
-                    // first group is not checked here.
-                    if (j > 0)
+                    // When the address starts with ':', the first IndexOf returns 0, and the empty
+                    // first group fails the length check like any other.
+                    if (j >= 0)
                     {
                         string part = ipv6.Substring(i, j - i);
                         if (part.Length != 4)

@@ -91,7 +91,7 @@ namespace AutoEthernetAnalyser {
                 ret += "----------</PDU>---------\n";
             }
 
-            ret += "---------------</ETHERNET-MESSAGE>---------------";
+            ret += "---------------</ETHERNET-MESSAGE>---------------\n";
             return ret;
         }
     }

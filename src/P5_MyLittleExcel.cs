@@ -315,7 +315,7 @@ namespace AutoEthernetAnalyser
             string[] rows = inputFileText.Split(new[] { '\n' });
             for (int i = 0; i < rows.Length; i++)
             {
-                string[] collumns = rows[i].Split(delimiters, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] collumns = rows[i].Split(delimiters, System.StringSplitOptions.None);
                 // Lines with fewer than three fields, the index included, are skipped; the row
                 // index comes from the line position, so skipped lines leave gaps.
                 if (collumns.Length > 2)
@@ -333,8 +333,8 @@ namespace AutoEthernetAnalyser
             for (int i = 1; i < rows.Length; i++) // Reading from first index omits headers
             {
                 // Fields are split on ';' with no quote handling, so a value holding ';' splits
-                // into two cells.
-                string[] collumns = rows[i].Split(';');
+                // into two cells. The '\r' of a CRLF line end is not kept in the last cell.
+                string[] collumns = rows[i].TrimEnd('\r').Split(';');
                 if (collumns.Length > 1)
                 {
                     FillRow(table, collumns, i - 1);
