@@ -18,24 +18,24 @@ namespace AutoEthernetAnalyser
         {
             // IsOk is the only stop signal for all worker threads, so every read and write goes
             // through this lock.
-            get { lock (obj) { return isOk;  } }
-            set { lock (obj) { isOk = value; } }
+            get { lock (isOkLock) { return isOk;  } }
+            set { lock (isOkLock) { isOk = value; } }
         }
         // when closing thread is shutting down
         private bool isOk;
         // Used for locking private bool isOk
-        private object obj = new object();
+        private object isOkLock = new object();
 
         // Used to setup private int packetCounter (thread safeware)
         public int PacketCounter
         {
-            get { lock (obj2) { return packetCounter; } }
-            set { lock (obj2) {  packetCounter = value; } }
+            get { lock (packetCounterLock) { return packetCounter; } }
+            set { lock (packetCounterLock) {  packetCounter = value; } }
         }
         // Number of the next parsed packet
         private int packetCounter = 1;
         // Used for locking private int packetCounter
-        private object obj2 = new object();
+        private object packetCounterLock = new object();
 
         // Constructor - initializes sniffer
         public P4_NetworkSniffer()
@@ -135,8 +135,6 @@ namespace AutoEthernetAnalyser
             List<List<object>> muxedPacket = new List<List<object>>(); // last multiplexed row
             // muxedPacket keeps grid rows from earlier plain packets. Later multiplexed packets
             // are matched against column 7 of these rows by P_ID.
-            List<int> muxedPacketIndexes = new List<int>();
-            int muxedRowsInserted = 0;
             while (true)
             {
                 if (IsOk == false)
@@ -196,7 +194,6 @@ namespace AutoEthernetAnalyser
                     //MULTIPLEXING OF DATA
                     // Check if I have filter for parsing
                     List<List<object>> filteredPacket = new List<List<object>>(); // last multiplexed row
-                    List<int> selectedPacketIndexes = new List<int>();
                     List<List<string>> muxedSignals = new List<List<string>>();
 
                     // In multiplexer and filtering windows the payload is split into sub-packets
@@ -435,7 +432,6 @@ namespace AutoEthernetAnalyser
                     if (multiplexed == true && filteredPacket.Count == 0 && tempRow.Count > 0 && multiplexedFilterFound == false)
                     {
                         muxedPacket?.AddRange(tempRow);
-                        muxedRowsInserted++;
                     }
 
                     mPid.WaitOne();
@@ -629,12 +625,12 @@ namespace AutoEthernetAnalyser
                     if (filterFound)
                     {
                         // thread safeware - for not missing any line/signal change
-                        int multiVal = 0;
+                        int history = 0;
                         lock (ProgramConfigData.signalViewer)
                         {
                             // The history value is read under a lock on signalViewer, so one point
                             // uses a consistent value while the UI may change it.
-                            multiVal = ProgramConfigData.signalViewer.history;
+                            history = ProgramConfigData.signalViewer.history;
                         }
 
                         mPid.WaitOne();
@@ -653,7 +649,7 @@ namespace AutoEthernetAnalyser
                         }
                         PacketCounter++;
                         P7_ChartMaster.SetDataToGraph(chart,
-                            P7_ChartMaster.TimeToCoord(ProgramConfigData.signalViewer.sw), Convert.ToInt32(hex_data,16), multiVal);
+                            P7_ChartMaster.TimeToCoord(ProgramConfigData.signalViewer.sw), Convert.ToInt32(hex_data,16), history);
 
 
                         // Shows a message box once, when the counter reaches exactly 1000.
@@ -695,7 +691,6 @@ namespace AutoEthernetAnalyser
                 if ((ProgramConfigData.newWindowType == ProgramConfigData.notParseId) || (ProgramConfigData.newWindowType == ProgramConfigData.destFilteringId) || (ProgramConfigData.filters.Count > 0)) // Filters are in different places - don't multiplex this!
                 {
                     IsOk = true;
-                    int numberOfThreads = Environment.ProcessorCount;
                     threads = new List<Thread>();
 
                     // Multiple threads can be created using the following code:
@@ -751,7 +746,6 @@ namespace AutoEthernetAnalyser
                 // Some applications could use set number of threads for example 8 (using different approach than loop down below + making array of applications like threadStatus[NUMBER_OF_THREADS]) 
 
                 IsOk = true;
-                int numberOfThreads = Environment.ProcessorCount;
                 threads = new List<Thread>();
 
                 // Multiple threads can be created using the following code:
