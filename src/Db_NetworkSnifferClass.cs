@@ -932,6 +932,6 @@ namespace AutoEthernetAnalyser
         {
             MessageBox.Show(dialogText, dialogName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
-        public static readonly string[] CATCHPHRASE1 = { "ERROR! Problems with loading XML/ARXML, please load it manualy and repeat action.", "Cannot load xml/arxml" };
+        public static readonly string[] ARXML_LOAD_ERROR = { "ERROR! Problems with loading XML/ARXML, please load it manualy and repeat action.", "Cannot load xml/arxml" };
     }
 }

@@ -92,7 +92,7 @@ namespace AutoEthernetAnalyser
             }
             if (P3_ArxmlParser.loadArxml(ProgramConfigData.xmlPath) != 0)
             {
-                P6_Errors.showErr(P6_Errors.CATCHPHRASE1[1], P6_Errors.CATCHPHRASE1[0]);
+                P6_Errors.showErr(P6_Errors.ARXML_LOAD_ERROR[1], P6_Errors.ARXML_LOAD_ERROR[0]);
                 return false;
             }
             return true;
