@@ -74,7 +74,6 @@ namespace AutoEthernetAnalyser
         /// </summary>
         public static string GetParamValue(string paramName, string text, out string output, int startIndex = 0)
         {
-            string methodOutput = "";
             output = "";
             // Only the "=" suffix is matched, so "time" also matches inside a longer name such as
             // "xtime=". The first match from startIndex wins.
@@ -101,7 +100,7 @@ namespace AutoEthernetAnalyser
                 if (e.Source != null)
                     Console.WriteLine(e);
             }
-            return methodOutput;
+            return "";
         }
         /// <summary>
         /// Sets index just past "=value", or to -1 when it is not found. The returned string is
@@ -109,7 +108,6 @@ namespace AutoEthernetAnalyser
         /// </summary>
         public static string GetParamValueIndex(string paramValue, string text, out int index)
         {
-            string methodOutput = "";
             index = -1;
             string paramNameBracket = "=" + paramValue;
             try
@@ -125,7 +123,7 @@ namespace AutoEthernetAnalyser
                 if (e.Source != null)
                     Console.WriteLine(e);
             }
-            return methodOutput;
+            return "";
         }
         /// <summary>
         /// Returns the text between the first '&gt;' after "&lt;name" and "&lt;/name&gt;". The
@@ -134,7 +132,6 @@ namespace AutoEthernetAnalyser
         /// </summary>
         public static string GetNodeValue(string name, string text, out string output)
         {
-            string methodOutput = "";
             output = "";
             // "<name" also matches tags that start with the same text. For example, "<DATA"
             // matches "<DATAX".
@@ -164,7 +161,7 @@ namespace AutoEthernetAnalyser
                 if (e.Source != null)
                     Console.WriteLine(e);
             }
-            return methodOutput;
+            return "";
         }
         /// <summary>
         /// Returns the text after "&lt;name" plus one character, up to "&lt;/name&gt;". This keeps
@@ -173,7 +170,6 @@ namespace AutoEthernetAnalyser
         /// </summary>
         public static string GetNodeValueWithParams(string name, string text, out string output)
         {
-            string methodOutput = "";
             output = "";
             string tag = "<" + name;
             string tagEnd2 = "</" + name + ">";
@@ -199,7 +195,7 @@ namespace AutoEthernetAnalyser
                 if (e.Source != null)
                     Console.WriteLine(e);
             }
-            return methodOutput;
+            return "";
         }
         /// <summary>
         /// Decodes every packet in the grid again against the currently loaded description. It
@@ -249,7 +245,6 @@ namespace AutoEthernetAnalyser
                         if (ID != 0)
                         {
                             string deinterpretedMessage = P3_ArxmlParser.getEthernetInfo(ID);
-                            int rowCount = targetDataGridView.RowCount;
                             P3_ArxmlParser.ReinterpretPacketInDataGridView(targetDataGridView, data, deinterpretedMessage, no);
                         }
 
@@ -286,13 +281,13 @@ namespace AutoEthernetAnalyser
         /// <summary>
         /// Builds rows for one decoded reply and appends them to the grid. Where the new decode
         /// left a field as "N/A", the value from the old rows is kept. It returns the parsed
-        /// messages, or an empty set when the window type changed to 7.
+        /// messages, or an empty set when the window type changed to the log interpreter.
         /// </summary>
         public static EthernetMessages ReinterpretPacketInDataGridView(DataGridView targetDataGridView, List<List<string>> oldData, string packet, int no = 0)
         {
             EthernetMessages msgs = new EthernetMessages();
             List<List<object>> rowData = new List<List<object>>();
-            if (ProgramConfigData.newWindowType != ProgramConfigData.oldWindowType && ProgramConfigData.newWindowType == 7)
+            if (ProgramConfigData.newWindowType != ProgramConfigData.oldWindowType && ProgramConfigData.newWindowType == (ushort)ProgramConfigData.WINDOWS.LOG_INT_WINDOW)
             {
                 return new EthernetMessages();
             }
@@ -323,14 +318,14 @@ namespace AutoEthernetAnalyser
                         {
                             // Column 14 is left as "N/A" here rather than the raw packet, so the
                             // raw text in the old table is not restored on this path.
-                            List<object> data2 = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", parsedData.PARSED_DATA[z].PDU_ID, parsedData.PARSED_DATA[z].PDU_LEN, "N/A", "N/A", "N/A", "N/A", parsedData.PARSED_DATA[z].PDU_DATA, "N/A" };
-                            rowData.Add(data2);
+                            List<object> row = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", parsedData.PARSED_DATA[z].PDU_ID, parsedData.PARSED_DATA[z].PDU_LEN, "N/A", "N/A", "N/A", "N/A", parsedData.PARSED_DATA[z].PDU_DATA, "N/A" };
+                            rowData.Add(row);
                         }
                     }
                     else
                     {
-                        List<object> data2 = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A" };
-                        rowData.Add(data2);
+                        List<object> row = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A" };
+                        rowData.Add(row);
                     }
                 }
                 else
@@ -359,10 +354,10 @@ namespace AutoEthernetAnalyser
                         for (int c = 0; c < msg.pdus.Count; ++c)
                         {
                             Pdu pdu = msg.pdus.ElementAt(c);
-                            List<object> data2 = new List<object>();
+                            List<object> row = new List<object>();
                             if (pdu.signals.Count == 0)
                             {
-                                data2.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID });
+                                row.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID });
                                 // Only PDUs whose id matches a parsed entry get their length and
                                 // data. When nothing matches, the row keeps only 8 columns.
                                 if (parsedData.PARSED_DATA.Count > 0)
@@ -371,28 +366,28 @@ namespace AutoEthernetAnalyser
                                     {
                                         if (pdu.HEADER_ID == parsedData.PARSED_DATA[k].PDU_ID)
                                         {
-                                            data2.AddRange(new List<object>() { parsedData.PARSED_DATA[k].PDU_LEN, "N/A", "N/A", "N/A" , "N/A", parsedData.PARSED_DATA[k].PDU_DATA, "N/A" });
+                                            row.AddRange(new List<object>() { parsedData.PARSED_DATA[k].PDU_LEN, "N/A", "N/A", "N/A" , "N/A", parsedData.PARSED_DATA[k].PDU_DATA, "N/A" });
                                         }
                                     }
 
                                 }
                                 else
                                 {
-                                    data2.AddRange(new List<object>() { "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A" });
+                                    row.AddRange(new List<object>() { "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A" });
                                 }
-                                rowData.Add(data2);
+                                rowData.Add(row);
                             }
                             else
                             {
                                 for (int b = 0; b < pdu.signals.Count; ++b)
                                 {
-                                    data2 = new List<object>();
+                                    row = new List<object>();
                                     Signal signal = pdu.signals.ElementAt(b);
                                     // This row has 14 columns, in the order of the 15-column rows
                                     // built when a packet is first appended, without the raw
                                     // packet.
-                                    data2.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID, pdu.LENGTH, signal.SIGNAL_NAME, signal.START_POSITION, signal.LENGTH, signal.DISPLAY_NAME, signal.DATA });
-                                    rowData.Add(data2);
+                                    row.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID, pdu.LENGTH, signal.SIGNAL_NAME, signal.START_POSITION, signal.LENGTH, signal.DISPLAY_NAME, signal.DATA });
+                                    rowData.Add(row);
                                 }
                             }
                         }
@@ -405,25 +400,22 @@ namespace AutoEthernetAnalyser
                     // unchanged.
                     if (rowData[0].Count > 13 && oldData.Count > 0 && oldData[0].Count > 13)
                     {
-                        // The names here are shifted relative to the column order: column 2 is the
-                        // source address and 3 the destination. The values are still written back
-                        // to the same indexes, so the order is kept.
                         string oldTimestamp = rowData[0][1].ToString();
-                        string oldDst_ipv6 = rowData[0][2].ToString();
-                        string oldSrc_ipv6 = rowData[0][3].ToString();
+                        string oldSrc_ipv6 = rowData[0][2].ToString();
+                        string oldDst_ipv6 = rowData[0][3].ToString();
                         string oldSrc_port = rowData[0][4].ToString();
                         string oldDst_port = rowData[0][5].ToString();
                         if (String.Compare(oldTimestamp, "N/A") == 0)
                         {
                             oldTimestamp = oldData[0][1];
                         }
-                        if (String.Compare(oldDst_ipv6, "N/A") == 0)
-                        {
-                            oldDst_ipv6 = oldData[0][2];
-                        }
                         if (String.Compare(oldSrc_ipv6, "N/A") == 0)
                         {
-                            oldSrc_ipv6 = oldData[0][3];
+                            oldSrc_ipv6 = oldData[0][2];
+                        }
+                        if (String.Compare(oldDst_ipv6, "N/A") == 0)
+                        {
+                            oldDst_ipv6 = oldData[0][3];
                         }
                         if (String.Compare(oldSrc_port, "N/A") == 0)
                         {
@@ -445,11 +437,11 @@ namespace AutoEthernetAnalyser
                             {
                                 for (int i = 0; i < newRowCount; i++)
                                 {
-                                    rowData[i][1] = (object)oldTimestamp;
-                                    rowData[i][2] = (object)oldDst_ipv6;
-                                    rowData[i][3] = (object)oldSrc_ipv6;
-                                    rowData[i][4] = (object)oldSrc_port;
-                                    rowData[i][5] = (object)oldDst_port;
+                                    rowData[i][1] = oldTimestamp;
+                                    rowData[i][2] = oldSrc_ipv6;
+                                    rowData[i][3] = oldDst_ipv6;
+                                    rowData[i][4] = oldSrc_port;
+                                    rowData[i][5] = oldDst_port;
                                     // Index 13 must exist in every new row. This is only checked
                                     // for row 0, so shorter rows later in the list would fail
                                     // here.
@@ -499,11 +491,11 @@ namespace AutoEthernetAnalyser
                             {
                                 for (int i = 0; i < newRowCount; i++)
                                 {
-                                    rowData[i][1] = (object)oldTimestamp;
-                                    rowData[i][2] = (object)oldDst_ipv6;
-                                    rowData[i][3] = (object)oldSrc_ipv6;
-                                    rowData[i][4] = (object)oldSrc_port;
-                                    rowData[i][5] = (object)oldDst_port;
+                                    rowData[i][1] = oldTimestamp;
+                                    rowData[i][2] = oldSrc_ipv6;
+                                    rowData[i][3] = oldDst_ipv6;
+                                    rowData[i][4] = oldSrc_port;
+                                    rowData[i][5] = oldDst_port;
                                 }
                             }
                         }
@@ -514,8 +506,8 @@ namespace AutoEthernetAnalyser
                             {
                                 rowData.Add(new List<object>());
                                 oldData[i][1] = oldTimestamp;
-                                oldData[i][2] = oldDst_ipv6;
-                                oldData[i][3] = oldSrc_ipv6;
+                                oldData[i][2] = oldSrc_ipv6;
+                                oldData[i][3] = oldDst_ipv6;
                                 oldData[i][4] = oldSrc_port;
                                 oldData[i][5] = oldDst_port;
                                 for (int j = 0; j < oldData[i].Count; j++)
@@ -541,7 +533,6 @@ namespace AutoEthernetAnalyser
         {
 
             List<List<object>> output = new List<List<object>>();
-            EthernetMessages msgs = new EthernetMessages();
             if ((ProgramConfigData.newWindowType != ProgramConfigData.oldWindowType))
             {
                 return new List<List<object>>();
@@ -563,29 +554,29 @@ namespace AutoEthernetAnalyser
                 string roughPacket;
                 GetNodeValueWithParams("ROUGH_PACKET", packet, out roughPacket);
                 ParsedData parsedData = new ParsedData(packet);
-                msgs = new EthernetMessages(packet);
+                EthernetMessages msgs = new EthernetMessages(packet);
                 if (msgs.msgs.Count == 0)
                 { // this means dissector didnt find right apdu and packet was recognised as rough packet
-                    // Window types 3 and 5 filter by PDU id and by signal name, so raw rows that
-                    // cannot match are not shown.
-                    if ((ProgramConfigData.newWindowType != 3) && (ProgramConfigData.newWindowType != 5))
+                    // The ID and signal filtering windows filter by PDU id and by signal name, so
+                    // raw rows that cannot match are not shown.
+                    if ((ProgramConfigData.newWindowType != ProgramConfigData.snifferFilteringId) && (ProgramConfigData.newWindowType != ProgramConfigData.multiplexerId))
                     {
                         if (parsedData.PARSED_DATA.Count > 0)
                         {
                             for (int z = 0; z < parsedData.PARSED_DATA.Count; ++z)
                             {
-                                List<object> data2 = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", parsedData.PARSED_DATA[z].PDU_ID, parsedData.PARSED_DATA[z].PDU_LEN, "N/A", "N/A", "N/A", "N/A", parsedData.PARSED_DATA[z].PDU_DATA, roughPacket };
-                                P5_MyLittleExcel.AppendRow(targetDataGridView, data2);
+                                List<object> row = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", parsedData.PARSED_DATA[z].PDU_ID, parsedData.PARSED_DATA[z].PDU_LEN, "N/A", "N/A", "N/A", "N/A", parsedData.PARSED_DATA[z].PDU_DATA, roughPacket };
+                                P5_MyLittleExcel.AppendRow(targetDataGridView, row);
                                 output.Add(new List<object>());
-                                output[output.Count - 1].AddRange(data2);
+                                output[output.Count - 1].AddRange(row);
                             }
                         }
                         else
                         {
-                            List<object> data2 = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", roughPacket };
-                            P5_MyLittleExcel.AppendRow(targetDataGridView, data2);
+                            List<object> row = new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", roughPacket };
+                            P5_MyLittleExcel.AppendRow(targetDataGridView, row);
                             output.Add(new List<object>());
-                            output[output.Count - 1].AddRange(data2);
+                            output[output.Count - 1].AddRange(row);
                         }
                     }
                 }
@@ -613,15 +604,15 @@ namespace AutoEthernetAnalyser
                         for (int c = 0; c < msg.pdus.Count; ++c)
                         {
                             Pdu pdu = msg.pdus.ElementAt(c);
-                            List<object> data2;
-                            if (ProgramConfigData.newWindowType == 3)
+                            List<object> row;
+                            if (ProgramConfigData.newWindowType == ProgramConfigData.snifferFilteringId)
                             {
                                 bool match_found = false;
                                 for (int r = 0; r < ProgramConfigData.filters.Count; r++)
                                 {
                                     // Filters are compared as PDU ids, so in this mode the entries
                                     // in the filter list must be integers.
-                                    if ((long)pdu.HEADER_ID == (int)ProgramConfigData.filters[r])
+                                    if (pdu.HEADER_ID == (int)ProgramConfigData.filters[r])
                                     {
                                         match_found = true;
                                         break;
@@ -632,34 +623,34 @@ namespace AutoEthernetAnalyser
                                     continue;
                                 }
                             }
-                            data2 = new List<object>();
+                            row = new List<object>();
                             if (pdu.signals.Count == 0)
                             {
                                 // In signal-name mode, a PDU without signals adds no row, and
                                 // the packet's other PDUs are still read.
-                                if (ProgramConfigData.newWindowType == 5)
+                                if (ProgramConfigData.newWindowType == ProgramConfigData.multiplexerId)
                                 {
                                     continue;
                                 }
-                                data2.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID });
+                                row.AddRange(new List<object>() { no, timestamp, src_ipv6, dst_ipv6, src_port, dst_port, pdu.PDU_NAME, pdu.HEADER_ID });
                                 if (parsedData.PARSED_DATA.Count > 0)
                                 {
                                     for (int k = 0; k < parsedData.PARSED_DATA.Count; ++k)
                                     {
                                         if (pdu.HEADER_ID == parsedData.PARSED_DATA[k].PDU_ID)
                                         {
-                                            data2.AddRange(new List<object>() { parsedData.PARSED_DATA[k].PDU_LEN, "N/A", "N/A", "N/A", "N/A", parsedData.PARSED_DATA[k].PDU_DATA, roughPacket });
+                                            row.AddRange(new List<object>() { parsedData.PARSED_DATA[k].PDU_LEN, "N/A", "N/A", "N/A", "N/A", parsedData.PARSED_DATA[k].PDU_DATA, roughPacket });
                                         }
                                     }
 
                                 }
                                 else
                                 {
-                                    data2.AddRange(new List<object>() { "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", roughPacket });
+                                    row.AddRange(new List<object>() { "N/A", "N/A", "N/A", "N/A", "N/A", "N/A", roughPacket });
                                 }
-                                P5_MyLittleExcel.AppendRow(targetDataGridView, data2);
+                                P5_MyLittleExcel.AppendRow(targetDataGridView, row);
                                 output.Add(new List<object>());
-                                output[output.Count - 1].AddRange(data2);
+                                output[output.Count - 1].AddRange(row);
 
                             }
                             else
@@ -668,9 +659,9 @@ namespace AutoEthernetAnalyser
                                 {
                                     // One list is reused for every signal. AppendRow gets this
                                     // shared list, and output gets its own copy.
-                                    data2.Clear();
+                                    row.Clear();
                                     Signal signal = pdu.signals.ElementAt(b);
-                                    if (ProgramConfigData.newWindowType == 5)
+                                    if (ProgramConfigData.newWindowType == ProgramConfigData.multiplexerId)
                                     {
                                         bool match_found = false;
                                         for (int r = 0; r < ProgramConfigData.filters.Count; r++)
@@ -688,24 +679,24 @@ namespace AutoEthernetAnalyser
                                             continue;
                                         }
                                     }
-                                    data2.Add(no);
-                                    data2.Add(timestamp);
-                                    data2.Add(src_ipv6);
-                                    data2.Add(dst_ipv6);
-                                    data2.Add(src_port);
-                                    data2.Add(dst_port);
-                                    data2.Add(pdu.PDU_NAME);
-                                    data2.Add(pdu.HEADER_ID);
-                                    data2.Add(pdu.LENGTH);
-                                    data2.Add(signal.SIGNAL_NAME);
-                                    data2.Add(signal.START_POSITION);
-                                    data2.Add(signal.LENGTH);
-                                    data2.Add(signal.DISPLAY_NAME);
-                                    data2.Add(signal.DATA);
-                                    data2.Add(roughPacket);
-                                    P5_MyLittleExcel.AppendRow(targetDataGridView, data2);
+                                    row.Add(no);
+                                    row.Add(timestamp);
+                                    row.Add(src_ipv6);
+                                    row.Add(dst_ipv6);
+                                    row.Add(src_port);
+                                    row.Add(dst_port);
+                                    row.Add(pdu.PDU_NAME);
+                                    row.Add(pdu.HEADER_ID);
+                                    row.Add(pdu.LENGTH);
+                                    row.Add(signal.SIGNAL_NAME);
+                                    row.Add(signal.START_POSITION);
+                                    row.Add(signal.LENGTH);
+                                    row.Add(signal.DISPLAY_NAME);
+                                    row.Add(signal.DATA);
+                                    row.Add(roughPacket);
+                                    P5_MyLittleExcel.AppendRow(targetDataGridView, row);
                                     output.Add(new List<object>());
-                                    output[output.Count-1].AddRange(data2);
+                                    output[output.Count-1].AddRange(row);
                                 }
                             }
                         }
