@@ -38,40 +38,40 @@ namespace AutoEthernetAnalyser {
             P3_ArxmlParser.GetNodeValueWithParams("MSG" + msgNumber, roughData, out rough_data_msg);
 
 
-            string header_id_val;
+            string param_val;
 
 
             // The same variable holds each field in turn, so every value is converted or copied
             // before the next lookup.
-            P3_ArxmlParser.GetNodeValueWithParams("ID", rough_data_msg, out header_id_val);
-            this.MSG_ID = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetNodeValueWithParams("ID", rough_data_msg, out param_val);
+            this.MSG_ID = Convert.ToUInt32(param_val);
 
 
-            P3_ArxmlParser.GetNodeValueWithParams("DLC", rough_data_msg, out header_id_val);
-            this.FRAME_LEN = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetNodeValueWithParams("DLC", rough_data_msg, out param_val);
+            this.FRAME_LEN = Convert.ToUInt32(param_val);
 
 
-            P3_ArxmlParser.GetNodeValueWithParams("START_POS", rough_data_msg, out header_id_val);
-            this.START_POSITION = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetNodeValueWithParams("START_POS", rough_data_msg, out param_val);
+            this.START_POSITION = Convert.ToUInt32(param_val);
 
 
-            P3_ArxmlParser.GetNodeValueWithParams("COM_DIR", rough_data_msg, out header_id_val);
-            this.COMMUNICATION_DIRECTION = header_id_val;
+            P3_ArxmlParser.GetNodeValueWithParams("COM_DIR", rough_data_msg, out param_val);
+            this.COMMUNICATION_DIRECTION = param_val;
 
 
             // The TX node goes into RX_CAN_TYPE and the RX node into TX_CAN_TYPE. ToString prints
             // these fields under their property names.
-            P3_ArxmlParser.GetNodeValueWithParams("TX", rough_data_msg, out header_id_val);
-            this.RX_CAN_TYPE = header_id_val;
+            P3_ArxmlParser.GetNodeValueWithParams("TX", rough_data_msg, out param_val);
+            this.RX_CAN_TYPE = param_val;
 
 
-            P3_ArxmlParser.GetNodeValueWithParams("RX", rough_data_msg, out header_id_val);
-            this.TX_CAN_TYPE = header_id_val;
+            P3_ArxmlParser.GetNodeValueWithParams("RX", rough_data_msg, out param_val);
+            this.TX_CAN_TYPE = param_val;
 
 
             uint tmp_size = 0;
-            P3_ArxmlParser.GetNodeValueWithParams("PDU_SIZE", rough_data_msg, out header_id_val);
-            tmp_size = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetNodeValueWithParams("PDU_SIZE", rough_data_msg, out param_val);
+            tmp_size = Convert.ToUInt32(param_val);
 
 
             this.pdus = new List<Pdu>();

@@ -37,36 +37,34 @@ namespace AutoEthernetAnalyser {
 
             P3_ArxmlParser.GetNodeValueWithParams("MSG" + msgNumber, roughData, out rough_data_msg);
 
-            string header_id_val;
+            string param_val;
 
             // Ports and addresses are kept as text, so no format or range check happens here.
-            P3_ArxmlParser.GetParamValue("S_P", rough_data_msg, out header_id_val);
-            this.SRC_PORT = header_id_val;
+            P3_ArxmlParser.GetParamValue("S_P", rough_data_msg, out param_val);
+            this.SRC_PORT = param_val;
 
-            P3_ArxmlParser.GetParamValue("D_P", rough_data_msg, out header_id_val);
-            this.DST_PORT = header_id_val;
+            P3_ArxmlParser.GetParamValue("D_P", rough_data_msg, out param_val);
+            this.DST_PORT = param_val;
 
-            P3_ArxmlParser.GetParamValue("S_IP", rough_data_msg, out header_id_val);
-            this.SRC_IPV_6_ADDRESS = header_id_val;
+            P3_ArxmlParser.GetParamValue("S_IP", rough_data_msg, out param_val);
+            this.SRC_IPV_6_ADDRESS = param_val;
 
-            P3_ArxmlParser.GetParamValue("D_IP", rough_data_msg, out header_id_val);
-            this.DST_IPV_6_ADDRESS = header_id_val;
+            P3_ArxmlParser.GetParamValue("D_IP", rough_data_msg, out param_val);
+            this.DST_IPV_6_ADDRESS = param_val;
 
 
 
             uint tmp_size = 0;
             // SZ counts the PDUi nodes inside this message; the Pdu constructor reads each of them
             // from the message's text.
-            P3_ArxmlParser.GetParamValue("SZ", rough_data_msg, out header_id_val);
-            tmp_size = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetParamValue("SZ", rough_data_msg, out param_val);
+            tmp_size = Convert.ToUInt32(param_val);
 
 
 
             this.pdus = new List<Pdu>();
 
-            // Casting to long keeps the comparison from overflowing when SZ is near uint's
-            // maximum.
-            for( int i = 0; i < (long)tmp_size; i++ ) {
+            for( int i = 0; i < tmp_size; i++ ) {
 
                 Pdu tempPdu = new Pdu(i, rough_data_msg);
 

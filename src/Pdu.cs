@@ -45,26 +45,26 @@ namespace AutoEthernetAnalyser {
             this.PDU_NAME = pdu_name;
 
 
-            string header_id_val;
-            P3_ArxmlParser.GetParamValue("H_ID", rough_data_pdu, out header_id_val);
-            this.HEADER_ID = Convert.ToUInt32(header_id_val);
+            string param_val;
+            P3_ArxmlParser.GetParamValue("H_ID", rough_data_pdu, out param_val);
+            this.HEADER_ID = Convert.ToUInt32(param_val);
 
-            P3_ArxmlParser.GetParamValue("LEN", rough_data_pdu, out header_id_val);
-            this.LENGTH = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetParamValue("LEN", rough_data_pdu, out param_val);
+            this.LENGTH = Convert.ToUInt32(param_val);
 
 
             uint tmp_size = 0;
 
             // SZ gives the signal count. For SZ=2, SIG0 and SIG1 are read, in that order.
-            P3_ArxmlParser.GetParamValue("SZ", rough_data_pdu, out header_id_val);
-            tmp_size = Convert.ToUInt32(header_id_val);
+            P3_ArxmlParser.GetParamValue("SZ", rough_data_pdu, out param_val);
+            tmp_size = Convert.ToUInt32(param_val);
 
 
             this.signals = new List<Signal>();
 
 
             //---------- GET SIGNALS ------------
-            for( int i = 0; i < (long)tmp_size; i++ ) {
+            for( int i = 0; i < tmp_size; i++ ) {
 
                 Signal tempSignal = new Signal(i, rough_data_pdu);
 

@@ -49,22 +49,22 @@ namespace AutoEthernetAnalyser {
 
 
             //get names
-            string signal_name;
+            string param_val;
             // A single variable is reused for four text parameters; each assignment copies the
             // value before the next lookup overwrites it.
-            P3_ArxmlParser.GetParamValue("S_NAME", rough_data_sig, out signal_name);
-            this.SIGNAL_NAME = signal_name;
+            P3_ArxmlParser.GetParamValue("S_NAME", rough_data_sig, out param_val);
+            this.SIGNAL_NAME = param_val;
 
-            P3_ArxmlParser.GetParamValue("U_NAME", rough_data_sig, out signal_name);
-            this.DISPLAY_NAME = signal_name;
+            P3_ArxmlParser.GetParamValue("U_NAME", rough_data_sig, out param_val);
+            this.DISPLAY_NAME = param_val;
 
 
             //get data
-            P3_ArxmlParser.GetParamValue("DATA", rough_data_sig, out signal_name);
-            this.DATA = signal_name;
+            P3_ArxmlParser.GetParamValue("DATA", rough_data_sig, out param_val);
+            this.DATA = param_val;
 
-            P3_ArxmlParser.GetParamValue("MSB", rough_data_sig, out signal_name);
-            this.msb = signal_name;
+            P3_ArxmlParser.GetParamValue("MSB", rough_data_sig, out param_val);
+            this.msb = param_val;
 
             //get positions
             string sig_pos_val;
