@@ -365,7 +365,7 @@ namespace AutoEthernetAnalyser
                 row += table.Columns[j].HeaderText;
                 if (j < table.ColumnCount - 1)
                 {
-                    row += string.Format($";");
+                    row += ";";
                 }
             }
             csvfile.AppendLine(row);
@@ -378,7 +378,7 @@ namespace AutoEthernetAnalyser
                     row += allData[i][j];
                     if (j < allData[i].Count - 1)
                     {
-                        row += string.Format($";");
+                        row += ";";
                     }
                 }
                 // The last table row is not written, which leaves out the spare row kept at the

@@ -62,7 +62,7 @@ namespace AutoEthernetAnalyser
     /// </summary>
     public static double TimeToCoord(Stopwatch sw)
     {
-        return (double)(sw.Elapsed.Days * 24 * 60 * 60 + sw.Elapsed.Hours * 60 * 60 + sw.Elapsed.Minutes * 60 + sw.Elapsed.Seconds + sw.Elapsed.Milliseconds / 1000.0);
+        return sw.Elapsed.Days * 24 * 60 * 60 + sw.Elapsed.Hours * 60 * 60 + sw.Elapsed.Minutes * 60 + sw.Elapsed.Seconds + sw.Elapsed.Milliseconds / 1000.0;
     }
     }
 }

@@ -18,14 +18,11 @@ namespace AutoEthernetAnalyser
 
             // Filters from any earlier window are dropped so capture matches only IDs chosen here.
             ProgramConfigData.filters.Clear();
-            object i = ProgramConfigData.GetParam(0);
-            int x = -1;
             // Capture starts only when the first program parameter converts to an int; otherwise
             // the window opens with an empty filter and no capture.
-            if (Conversions.ConvertObjectToInt(i, out int j))
+            if (Conversions.ConvertObjectToInt(ProgramConfigData.GetParam(0), out int pduId))
             {
-                x = j;
-                ProgramConfigData.filters.Add(x);
+                ProgramConfigData.filters.Add(pduId);
                 this.StartSniffing();
             }
         }
@@ -45,13 +42,9 @@ namespace AutoEthernetAnalyser
 
         protected override void button1_Click(object sender, EventArgs e)
         {
-            string textBoxContent = this.textBox1.Text;
-            int newPduId = -1;
-
             // Text that does not convert leaves the filter unchanged.
-            if (Conversions.ConvertObjectToInt(textBoxContent, out int j))
+            if (Conversions.ConvertObjectToInt(this.textBox1.Text, out int newPduId))
             {
-                newPduId = j;
                 ProgramConfigData.filters.Add(newPduId);
             }
         }
