@@ -146,7 +146,7 @@ EXPORT int saveBlf(const char16_t* packets, int packetsCount, const char16_t* fi
     return out.good() ? 0 : 1;
 }
 
-EXPORT BSTR loadBfl(const char16_t* file_path)
+EXPORT BSTR loadBlf(const char16_t* file_path)
 {
     std::ifstream in(fromBstr(file_path), std::ios::binary);
     std::vector<uint8_t> file((std::istreambuf_iterator<char>(in)), std::istreambuf_iterator<char>());

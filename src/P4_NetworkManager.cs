@@ -39,7 +39,7 @@ namespace AutoEthernetAnalyser
 
         [DllImport("NetworkManager.dll", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public static extern string loadBfl([MarshalAs(UnmanagedType.BStr)] string file_path); // Loads .bfl file into array of packets (in hex strings separeted by /n)
+        public static extern string loadBlf([MarshalAs(UnmanagedType.BStr)] string file_path); // Loads .blf file into array of packets (in hex strings separeted by /n)
 
         [DllImport("NetworkManager.dll", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.BStr)]

@@ -39,7 +39,7 @@ namespace AutoEthernetAnalyser
         {
             string extension = Path.GetExtension(path).ToLowerInvariant();
             string text = extension == ".pcap" ? P4_NetworkManager.loadPcap(path)
-                : extension == ".blf" ? P4_NetworkManager.loadBfl(path)
+                : extension == ".blf" ? P4_NetworkManager.loadBlf(path)
                 : File.Exists(path) ? File.ReadAllText(path) : "";
             bool isLog = extension == ".txt" ? text.StartsWith("[row=")
                 : extension == ".csv" ? text.Split('\n')[0].Split(';').Length == this.dataGridView1.ColumnCount
